@@ -353,7 +353,7 @@ END;
             ModuleInfo module = new ModuleInfo
             {
                 BizFullCode = bizForm.FullName,
-                ModuleCode = string.Format("{0}${1}", bizForm, data.FullName),
+                ModuleCode = string.Format("{0}${1}", bizForm.FullName, data.FullName),
                 Description = data.Description.ToString(),
                 PermissionControl = data.NeedAuth
             };

@@ -359,12 +359,13 @@ END;
             };
 
             // Dynamic publish uses the form's alias and default activity URL for every page of the
-            // form; otherwise each page uses its own values.
+            // form, an empty URL when it has no default activity; otherwise each page uses its own
+            // values.
             if (bizForm.ExtData.HasExtendData("S_DynamicPublish") && bizForm.ExtData.GetValue("S_DynamicPublish").ToLower() == "true")
             {
                 // An alias that is blank or only whitespace falls back to the name.
                 module.ModuleName = bizForm.Alias.ToString().Trim() == "" ? bizForm.Name : bizForm.Alias.ToString();
-                module.LinkUrl = bizForm.DefaultActivity.Url;
+                module.LinkUrl = bizForm.DefaultActivity?.Url;
             }
             else
             {

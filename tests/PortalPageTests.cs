@@ -117,6 +117,11 @@ public class PortalPageTests
         script = new PortalPage().GetPublishGsql(new IBizFormInfo[] { dynamic, plain });
         Assert.Equal(2, Count(script, "F_MODULE_NAME = N'HR.Leave form',"));
         Assert.Contains("F_MODULE_NAME = N'HR.Trip.List page',F_LINK_URL = N'/HR.Trip.List',", script);
+
+        // A dynamic form with no default activity links its pages to no URL.
+        dynamic.DefaultActivity = null;
+        script = new PortalPage().GetPublishGsql(new IBizFormInfo[] { dynamic });
+        Assert.Contains("F_MODULE_NAME = N'HR.Leave form',F_LINK_URL = N'',", script);
     }
 
     [Fact]

@@ -43,12 +43,12 @@ select top 1 @frame_id=F_ID from t_ptl_frame;
 select @menu_id=F_MENU from T_PTL_FRAME where F_ID=@frame_id;
 ";
         /// <summary>
-        /// Runs once after all modules, marking any menu item with no children in the target menu
+        /// Runs once after all modules, marking each item of the target menu that has no children
         /// as a leaf.
         /// </summary>
         private string scriptEnd = @"
 --没有菜单项的菜单目录F_IS_LEAF值设置为1
-update T_PTL_MENU_ITEM set F_IS_LEAF=1 where F_ID not in (select distinct F_PID from T_PTL_MENU_ITEM where F_Menu=@menu_id);
+update T_PTL_MENU_ITEM set F_IS_LEAF=1 where F_Menu=@menu_id and F_ID not in (select distinct F_PID from T_PTL_MENU_ITEM where F_Menu=@menu_id);
 /*
 --更新门户页面序列表
 SELECT @MODULE_MAX_ID=ISNULL(MAX(F_MODULE_ID), 0) FROM T_PTL_MODULE;
@@ -117,7 +117,7 @@ ELSE
 		        set @menu_item_pid=@menu_item_id;
                 set @parent_full_code = @menu_item_full_code;
 	        else
-		        select top 1 @menu_item_pid=F_ID, @parent_full_code=F_FULL_CODE from T_PTL_MENU_ITEM where F_MENU=@menu_id and F_NAME=@menu_item_name;
+		        select top 1 @menu_item_pid=F_ID, @parent_full_code=F_FULL_CODE from T_PTL_MENU_ITEM where F_MENU=@menu_id and F_NAME=@menu_item_name and F_Level=@temp_level;
 	        end;
 	
 	        set @temp_level = @temp_level+1;

@@ -305,26 +305,26 @@ END;
          
             string homePageFullName = GetDefaultPageFullName(bizForm);
 
-            BizFormPublishConifg config = new BizFormPublishConifg(bizForm);
+            BizFormPublishConfig config = new BizFormPublishConfig(bizForm);
 
             foreach (var data in bizForm.Pages)
             {
                 bool isPublish = false;
-                IDictionary<string, string> conifg = config.GetConifg(data.FullName);
+                IDictionary<string, string> pageConfig = config.GetConfig(data.FullName);
                 if (data is IBizCustomPageInfo || data.FullName==homePageFullName)
                 {
                     //如果是自定义页面或默认页面
-                    if (!conifg.ContainsKey("IsPublish"))
+                    if (!pageConfig.ContainsKey("IsPublish"))
                     {
                         isPublish = true;
                     }
                     else
-                        isPublish = conifg["IsPublish"].ToLower() == "true";
+                        isPublish = pageConfig["IsPublish"].ToLower() == "true";
                 }
                 else
                 {
                     //非自定义页面
-                    isPublish = conifg.ContainsKey("IsPublish") && conifg["IsPublish"].ToLower() == "true";
+                    isPublish = pageConfig.ContainsKey("IsPublish") && pageConfig["IsPublish"].ToLower() == "true";
                 }
                 if (isPublish)
                     lstPortal.Add(ConvertToPortalModule(data, bizForm));

@@ -10,23 +10,23 @@ namespace VALRELIO.Portal.StudioAddin
     /// S_PublishConfig: one Page element a page, e.g.
     /// &lt;PublishConfig&gt;&lt;Page FullName="HR.Leave.List" IsPublish="true" /&gt;&lt;/PublishConfig&gt;.
     /// </summary>
-    public class BizFormPublishConifg
+    public class BizFormPublishConfig
     {
-        private readonly XElement conifg;
+        private readonly XElement config;
 
-        public BizFormPublishConifg(IBizFormInfo bizForm)
+        public BizFormPublishConfig(IBizFormInfo bizForm)
         {
             if (bizForm.ExtData.HasExtendData("S_PublishConfig"))
-                conifg = XElement.Parse(bizForm.ExtData.GetValue("S_PublishConfig"));
+                config = XElement.Parse(bizForm.ExtData.GetValue("S_PublishConfig"));
         }
 
         /// <summary>
         /// The attributes of the page's element, name to value; empty when the form has no
         /// settings or none for that page, so that the caller's defaults apply.
         /// </summary>
-        public IDictionary<string, string> GetConifg(string pageFullName)
+        public IDictionary<string, string> GetConfig(string pageFullName)
         {
-            XElement page = conifg == null ? null : conifg.Elements("Page").FirstOrDefault(p => (string)p.Attribute("FullName") == pageFullName);
+            XElement page = config == null ? null : config.Elements("Page").FirstOrDefault(p => (string)p.Attribute("FullName") == pageFullName);
             return page == null ? new Dictionary<string, string>() : page.Attributes().ToDictionary(a => a.Name.LocalName, a => a.Value);
         }
     }

@@ -3,7 +3,7 @@ namespace VALRELIO.Portal.StudioAddin
     /// <summary>
     /// Page status; the numbers 0 and 1 are the stored values.
     /// </summary>
-    public enum EnumPagestus
+    public enum EnumPageStatus
     {
         /// <summary>
         /// 停用

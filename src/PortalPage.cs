@@ -236,16 +236,16 @@ END;
         private StringBuilder GetModuleGsql(ModuleInfo module, int minID, int maxID, string sql,bool pubMenu)
         {
             var sb = new StringBuilder();
-            string str1 = moduleSqlStr1;
+            string template = moduleSqlStr1;
             // Without menus, the closing ENDs that moduleSqlStr2 would supply have to be appended
             // here to balance the IF blocks.
-            if (pubMenu) str1 += moduleSqlStr2;
-            else str1+= @"END;
+            if (pubMenu) template += moduleSqlStr2;
+            else template+= @"END;
                                     END;";
 
             // A null module yields an empty block, so that entry adds nothing to the script.
             if (module != null)
-                sb.AppendFormat(str1,
+                sb.AppendFormat(template,
                     EscapeSql(module.ModuleCode),
                     EscapeSql(module.ModuleName),
                     EscapeSql(module.LinkUrl),
